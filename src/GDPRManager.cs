@@ -14,8 +14,8 @@ public class GDPRManager : SingeltonClass<GDPRManager>
     public bool userConsentResponse = false;
     bool isEuropeRegion = false;
 
-    string ipstackApiKey = "YOUR_IPSTACK_API_KEY";
-    string baseApi = "https://api.ipstack.com/check?access_key=";
+    public string ipstackApiKey = "YOUR_IPSTACK_API_KEY";
+    public string baseApi = "https://api.ipstack.com/check?access_key=";
 
     class ContinentName
     {
