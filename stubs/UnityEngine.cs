@@ -22,7 +22,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type) => live.FirstOrDefault(type.IsInstanceOfType);
 
-        public static void Destroy(Object obj) => obj.DestroyNow();
+        public static void Destroy(Object obj) => obj?.DestroyNow();
 
         // No scenes load here, so every object already survives.
         public static void DontDestroyOnLoad(Object target) { }
