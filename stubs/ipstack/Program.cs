@@ -5,7 +5,7 @@ using System.Net;
 
 var app = WebApplication.Create(args);
 var ranges = (app.Configuration["ranges"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
-    .Select(range => range.Split('=')).ToList();
+    .Select(range => range.Split('=')).Select(pair => (Network: IPNetwork.Parse(pair[0]), Continent: pair[1])).ToList();
 
 app.MapGet("/check", (HttpContext context) =>
 {
@@ -14,7 +14,7 @@ app.MapGet("/check", (HttpContext context) =>
         return Results.Json(new { success = false, error = new { code = 101, type = "invalid_access_key" } });
     }
     var ip = context.Connection.RemoteIpAddress;
-    var continent = ranges.FirstOrDefault(range => IPNetwork.Parse(range[0]).Contains(ip))?[1];
+    var continent = ranges.FirstOrDefault(range => range.Network.Contains(ip)).Continent;
     return Results.Json(new { ip = ip.ToString(), continent_name = continent });
 });
 
