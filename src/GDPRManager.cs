@@ -79,8 +79,8 @@ public class GDPRManager : SingeltonClass<GDPRManager>
 
         if (Application.internetReachability != NetworkReachability.NotReachable)
         {
-            // Play stays paused until the lookup ends in a non-Europe result or a consent answer
-            // arrives; a request error leaves it at zero.
+            // Play stays paused until the lookup ends in a non-Europe result, an error or a consent
+            // answer.
             Time.timeScale = 0;
             isInternetAvailable = true;
             DetectLocation();
@@ -109,6 +109,7 @@ public class GDPRManager : SingeltonClass<GDPRManager>
         // On a network or HTTP error nothing is saved, so the next launch repeats the lookup.
         if (webRequest.error != null)
         {
+            Time.timeScale = 1;
             yield break;
         }
 

@@ -103,7 +103,7 @@ public class GDPRManagerTests : IDisposable
     }
 
     [Fact]
-    public void AFailedLookupSavesNothingKeepsPlayPausedAndIsNotRetried()
+    public void AFailedLookupSavesNothingResumesPlayAndIsNotRetried()
     {
         Application.internetReachability = NetworkReachability.NotReachable;
         Launch();
@@ -115,7 +115,7 @@ public class GDPRManagerTests : IDisposable
         manager.SendMessage("Update");
         Assert.Equal(1, requests);
         Assert.False(File.Exists("PlayerPrefs.txt"));
-        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(1, Time.timeScale);
     }
 
     [Fact]
