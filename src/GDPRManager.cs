@@ -115,11 +115,11 @@ public class GDPRManager : SingeltonClass<GDPRManager>
 
         // Only continent_name is read; a missing field leaves it null, which counts as outside
         // Europe.
-        ContinentName _ContinentName = JsonUtility.FromJson<ContinentName>(webRequest.text);
-        Debug.Log("mopub >> Continent name: " + _ContinentName.continent_name);
+        ContinentName continentName = JsonUtility.FromJson<ContinentName>(webRequest.text);
+        Debug.Log("mopub >> Continent name: " + continentName.continent_name);
 
         // The match is exact and case-sensitive against the returned text.
-        if (_ContinentName.continent_name == "Europe")
+        if (continentName.continent_name == "Europe")
         {
             Debug.Log("mopub >> DetectLocationCalled:Europe Country");
             isEuropeRegion = true;
@@ -139,7 +139,7 @@ public class GDPRManager : SingeltonClass<GDPRManager>
             Time.timeScale = 1;
 
         }
-        Debug.Log(_ContinentName.continent_name);
+        Debug.Log(continentName.continent_name);
     }
 
     public void DisplayConsetPanel_FirstTime()
